@@ -314,10 +314,10 @@ namespace sacd_extract_GUI {
     /// binary folders.
     /// </summary>
     private bool IsAppExists(string in_CommandOrPath) {
-      string[] l_SearchPath = new string[] { Path.DirectorySeparatorChar + "bin" + Path.DirectorySeparatorChar,
-                                             Path.DirectorySeparatorChar + "sbin" + Path.DirectorySeparatorChar,
-                                             Path.DirectorySeparatorChar + "usr" + Path.DirectorySeparatorChar + "bin" + Path.DirectorySeparatorChar,
-                                             Path.DirectorySeparatorChar + "usr" + Path.DirectorySeparatorChar + "sbin" + Path.DirectorySeparatorChar };
+      string[] l_SearchPath = new string[] { System.IO.Path.DirectorySeparatorChar + "bin" + System.IO.Path.DirectorySeparatorChar,
+                                             System.IO.Path.DirectorySeparatorChar + "sbin" + System.IO.Path.DirectorySeparatorChar,
+                                             System.IO.Path.DirectorySeparatorChar + "usr" + System.IO.Path.DirectorySeparatorChar + "bin" + System.IO.Path.DirectorySeparatorChar,
+                                             System.IO.Path.DirectorySeparatorChar + "usr" + System.IO.Path.DirectorySeparatorChar + "sbin" + System.IO.Path.DirectorySeparatorChar };
 
       if (File.Exists(in_CommandOrPath) && IsApp(in_CommandOrPath))
         return true;

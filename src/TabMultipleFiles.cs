@@ -70,7 +70,7 @@ namespace sacd_extract_GUI
             //at -1, 0
             this.m_Table_FilesHeader                = new Gtk.Table(1, 2, false);
             {
-                this.Attach(f:  this.m_Table_FilesHeader,
+                this.Attach(child: this.m_Table_FilesHeader,
                             left_attach: 1, right_attach: 3,
                             top_attach: 1, bottom_attach: 2,
                             xoptions: Gtk.AttachOptions.Fill,
@@ -81,7 +81,7 @@ namespace sacd_extract_GUI
                 this.m_Label_Files                  = new Gtk.Label("DSD *.iso Files: (drag&drop avail)");
                 {
                     this.m_Label_Files.SetAlignment(0.0F, 1.0F);
-                    this.m_Table_FilesHeader.Attach(f:  this.m_Label_Files,
+                    this.m_Table_FilesHeader.Attach(child: this.m_Label_Files,
                                                     left_attach: 0, right_attach: 1,
                                                     top_attach: 0, bottom_attach: 1,
                                                     xoptions: Gtk.AttachOptions.Expand | Gtk.AttachOptions.Fill,
@@ -96,7 +96,7 @@ namespace sacd_extract_GUI
                     // plus an arrow, so changing this text changes both the caption and the base
                     // of every rebuilt label.
                     this.m_Button_ParamsShow.Name   = "params list ";                      //hack for change label
-                    this.m_Table_FilesHeader.Attach(f:  this.m_Button_ParamsShow,
+                    this.m_Table_FilesHeader.Attach(child: this.m_Button_ParamsShow,
                                                     left_attach: 1, right_attach: 2,
                                                     top_attach: 0, bottom_attach: 1,
                                                     xoptions: Gtk.AttachOptions.Shrink,
@@ -110,7 +110,7 @@ namespace sacd_extract_GUI
             //at -1, 1
             this.m_Frame_Params                     = new Gtk.Frame();
             {
-                this.Attach(f:  this.m_Frame_Params,
+                this.Attach(child: this.m_Frame_Params,
                             left_attach: 1, right_attach: 3,
                             top_attach: 2, bottom_attach: 3,
                             xoptions: Gtk.AttachOptions.Fill,
@@ -137,7 +137,7 @@ namespace sacd_extract_GUI
             //at -1, 2
             this.m_HBox_Treeviews                   = new Gtk.HBox(false, (Int32)GUI.Padding);
             {
-                this.Attach(f:  this.m_HBox_Treeviews,
+                this.Attach(child: this.m_HBox_Treeviews,
                             left_attach: 0, right_attach: 4,
                             top_attach: 3, bottom_attach: 4,
                             xoptions: Gtk.AttachOptions.Shrink | Gtk.AttachOptions.Fill,
@@ -297,7 +297,7 @@ namespace sacd_extract_GUI
             //at -1, 3
             this.m_HBox_Buttons_Files           = new Gtk.HBox(true, 0);
             {
-                this.Attach(f:  this.m_HBox_Buttons_Files,
+                this.Attach(child: this.m_HBox_Buttons_Files,
                             left_attach: 0, right_attach: 4,
                             top_attach: 4, bottom_attach: 5,
                             xoptions: Gtk.AttachOptions.Shrink | Gtk.AttachOptions.Fill,
@@ -337,7 +337,7 @@ namespace sacd_extract_GUI
             this.m_Label_PathTo_Save                = new Gtk.Label("Path to save: (drag&drop avail)");
             {
                 this.m_Label_PathTo_Save.SetAlignment(0.0F, 1.0F);
-                this.Attach(f:  this.m_Label_PathTo_Save,
+                this.Attach(child: this.m_Label_PathTo_Save,
                             left_attach: 1, right_attach: 2,
                             top_attach: 5, bottom_attach: 6,
                             xoptions: Gtk.AttachOptions.Fill,
@@ -348,7 +348,7 @@ namespace sacd_extract_GUI
             }
             this.m_Entry_PathTo_Save                = new Gtk.Entry();
             {
-                this.Attach(f:  this.m_Entry_PathTo_Save,
+                this.Attach(child: this.m_Entry_PathTo_Save,
                             left_attach: 1, right_attach: 2,
                             top_attach: 6, bottom_attach: 7,
                             xoptions: Gtk.AttachOptions.Expand | Gtk.AttachOptions.Fill,
@@ -362,7 +362,7 @@ namespace sacd_extract_GUI
             }
             this.m_Button_Find_Save                 = new Gtk.Button();
             {
-                this.Attach(f:  this.m_Button_Find_Save,
+                this.Attach(child: this.m_Button_Find_Save,
                             left_attach: 2, right_attach: 3,
                             top_attach: 6, bottom_attach: 7,
                             xoptions: Gtk.AttachOptions.Shrink | Gtk.AttachOptions.Fill,
