@@ -2,7 +2,7 @@ SRC   = $(wildcard src/*.cs)
 TESTS = $(wildcard tests/*.cs)
 EXE   = bin/sacd_extract_GUI.exe
 
-all: $(EXE)
+all: $(EXE) stubs/sacd_extract
 
 $(EXE): $(SRC)
 	mkdir -p bin
