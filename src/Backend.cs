@@ -76,11 +76,14 @@ namespace sacd_extract_GUI {
             }
 
             /// <summary>
-            /// Decrements unconditionally, so it assumes the removed image was still active.
+            /// Lowers the count only for an active image; an inactive one was taken off it when it
+            /// was unticked.
             /// </summary>
             public static void RemoveISO (Guid in_Uniqueidentifier) {
+                if (m_ISOFiles[in_Uniqueidentifier].Active) {
+                    m_TotalFiles--;
+                }
                 m_ISOFiles.Remove(in_Uniqueidentifier);
-                m_TotalFiles--;
             }
 
             /// <summary>
@@ -110,6 +113,10 @@ namespace sacd_extract_GUI {
                     p_CallbackExtractTracksDone = (EventHandler)p[3];
 
                 float _session_percent = 0;
+
+                // Cleared at the start, so that a Stop of an earlier run, of either tab, does not
+                // stop this one at once.
+                Core.stop_flag = false;
 
                 foreach (KeyValuePair <Guid, Core.ISOInfo> _ISOInfo in m_ISOFiles) {
                     // Checked between images; Core.Stop kills only the current process, and this
@@ -180,8 +187,6 @@ namespace sacd_extract_GUI {
                     };
                     Core.ExtractTracks(ePARAM);
                 }
-                // Reset here so the next run is not stopped at once.
-                Core.stop_flag = false;
                 p_CallbackExtractTracksDone.Invoke(true, null);
             }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace sacd_extract_GUI
@@ -413,11 +414,11 @@ namespace sacd_extract_GUI
 
         public override void SaveAppSettings()
         {
-            // Saves only when the text names an existing file. The other branches save the folder
-            // straight away when it is chosen.
-            if (File.Exists(this.m_Entry_PathTo_Save.Text))
+            // Saves only when the text names an existing folder. The other branches save the
+            // folder straight away when it is chosen.
+            if (Directory.Exists(this.m_Entry_PathTo_Save.Text))
             {
-                AppSettings.Default._TabSingleFile_PathTo_Save  = this.m_Entry_PathTo_Save.Text;
+                AppSettings.Default._TabMultipleFile_PathTo_Save    = this.m_Entry_PathTo_Save.Text;
             }
         }
         #region Core - Extract
@@ -784,7 +785,11 @@ namespace sacd_extract_GUI
             // -3 is Accept; any other result, including closing the dialog, adds nothing.
             if (tOpenFileDialog.Run() == -3)
             {
-                Array       tFiles  = tOpenFileDialog.Filenames;
+                // Read through gtk_file_chooser_get_filenames: gtk-sharp 2.12.40's Filenames frees
+                // each name twice, which aborts the process at the next garbage collection.
+                String[]    tFiles  = GLib.Marshaller.ListPtrToArray<String>(
+                                        gtk_file_chooser_get_filenames(tOpenFileDialog.Handle),
+                                        typeof(GLib.SList), true, false);
                 foreach (String tFilePath in tFiles)
                 {
                     if (!this.TryAddISO(tFilePath))
@@ -795,6 +800,9 @@ namespace sacd_extract_GUI
             }
             tOpenFileDialog.Destroy();
         }
+
+        [DllImport("libgtk-x11-2.0.so.0")]
+        private static extern IntPtr gtk_file_chooser_get_filenames(IntPtr chooser);
 
         private void PathTo_ISO_Warning()
         {
@@ -814,7 +822,8 @@ namespace sacd_extract_GUI
         /// <summary>
         /// Removes every selected image in three steps: first from the backend, then its row, then
         /// its Guid-to-row entry. The Guid is read before the row is removed, because the row holds
-        /// the only copy here.
+        /// the only copy here. The paths are walked from the last to the first, so that a removal
+        /// never shifts the rows under the paths still to come.
         /// </summary>
         private void m_Button_DeleteISOFile_Released(Object sender, EventArgs e)
         {
@@ -826,9 +835,9 @@ namespace sacd_extract_GUI
             Gtk.TreeIter    tIter;
             Gtk.TreePath[]  tSelected_Paths     = this.m_TreeView_Files.Selection.GetSelectedRows();
 
-            foreach (Gtk.TreePath tSelected_Path in tSelected_Paths)
+            for (Int32 t_id = tSelected_Paths.Length - 1; t_id >= 0; t_id--)
             {
-                this.m_ListStore_Files.GetIter(out tIter, tSelected_Path);
+                this.m_ListStore_Files.GetIter(out tIter, tSelected_Paths[t_id]);
 
                 Guid    tUniqueIdentifier       = (Guid)this.m_ListStore_Files.GetValue(tIter, 10);
 

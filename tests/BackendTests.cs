@@ -76,5 +76,29 @@ namespace sacd_extract_GUI.Tests {
 
             Assert.AreEqual(new string[] { "01 - B one.dff", "03 - B three.dff" }, CoreTests.Names(_Output));
         }
+
+        [Test]
+        public void ExtractTracksRunsAfterStopWithNoRun () {
+            AddImage("a.iso", "A");
+            Core.Stop();
+
+            string _Output = Path.Combine(m_Folder, "out");
+            ExtractAll(_Output);
+
+            Assert.AreEqual(3, CoreTests.Names(_Output).Length);
+        }
+
+        [Test]
+        public void RemovingInactiveImageKeepsBatchProgress () {
+            AddImage("a.iso", "A");
+            AddImage("b.iso", "B");
+            int _Fresh = ExtractAll(Path.Combine(m_Folder, "out1"));
+
+            Core.ISOInfo _Inactive = AddImage("c.iso", "C");
+            _Inactive.Active = false;
+            Backend.MultipleFiles.RemoveISO(_Inactive.Uniqueidentifier);
+
+            Assert.AreEqual(_Fresh, ExtractAll(Path.Combine(m_Folder, "out2")));
+        }
     }
 }
