@@ -12,6 +12,16 @@ namespace sacd_extract_GUI {
             get { return m_Default; }
         }
 
+        /// <summary>
+        /// Images are added on pool threads that each save, so one save runs at a time: two at
+        /// once fail on the shared file and can leave it empty.
+        /// </summary>
+        public override void Save () {
+            lock (this) {
+                base.Save();
+            }
+        }
+
         [UserScopedSetting, DefaultSettingValue("")]
         public string _FormMain_PathTo_sacd_extract_app {
             get { return (string)this["_FormMain_PathTo_sacd_extract_app"]; }

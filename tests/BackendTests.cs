@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using NUnit.Framework;
 
 namespace sacd_extract_GUI.Tests {
@@ -64,6 +65,36 @@ namespace sacd_extract_GUI.Tests {
             string _NoDisc = Path.Combine(m_Folder, "notes.iso");
             File.WriteAllText(_NoDisc, "just some notes\n");
             Assert.AreEqual(false, Add(_NoDisc)[2]);
+        }
+
+        /// <summary>
+        /// The tab adds each picked image on a pool thread of its own, and each add saves the
+        /// settings.
+        /// </summary>
+        [Test]
+        public void AddISOOfSeveralImagesAtOnce () {
+            List <Thread> _Threads = new List <Thread>();
+            List <Exception> _Errors = new List <Exception>();
+            for (int _i = 0; _i < 4; _i++) {
+                string _Image = Fixture.WriteImage(m_Folder, "disc" + _i + ".iso", "D" + _i);
+                Thread _Thread = new Thread(delegate () {
+                    try {
+                        Add(_Image);
+                    } catch (Exception _Error) {
+                        lock (_Errors) {
+                            _Errors.Add(_Error);
+                        }
+                    }
+                });
+                _Threads.Add(_Thread);
+                _Thread.Start();
+            }
+            foreach (Thread _Thread in _Threads) {
+                _Thread.Join();
+            }
+
+            Assert.IsEmpty(_Errors);
+            Assert.AreEqual(4, Backend.MultipleFiles.ISOFiles.Count);
         }
 
         [Test]
