@@ -287,6 +287,12 @@ namespace sacd_extract_GUI {
       m_ProgressBar.Adjustment.Upper = 100 + 1;
 
       m_CurrentTab.Run();
+      // A tab that refused to start (a warning, or nothing to extract) is still sensitive, so
+      // Run is offered again.
+      if (m_CurrentTab.Sensitive) {
+        m_Button_Run.Sensitive = true;
+        m_Button_Stop.Sensitive = false;
+      }
     }
 
     private void m_Button_Stop_Released(object sender, EventArgs e) {

@@ -423,14 +423,12 @@ namespace sacd_extract_GUI
         }
         #region Core - Extract
         /// <summary>
-        /// Starts extraction of the whole batch on a thread pool thread. The tab is disabled first
-        /// so the list and options can't change during the run. ExtractTracksDone enables it again
-        /// on the GTK thread.
+        /// Starts extraction of the whole batch on a thread pool thread. The tab is disabled once
+        /// the checks pass, so the list and options can't change during the run. ExtractTracksDone
+        /// enables it again on the GTK thread.
         /// </summary>
         public override void Run()
         {
-            this.Sensitive                      = false;
-
             if (!this.Owner.IsAppExists())
             {
                 this.Owner.PathTo_sacd_extract_app_Warning();
@@ -450,6 +448,7 @@ namespace sacd_extract_GUI
                                             new EventHandler(this.ExtractTracksProgressChanged),
                                             new EventHandler(this.ExtractTracksDone)
                                           };
+            this.Sensitive                      = false;
             ThreadPool.QueueUserWorkItem(new WaitCallback(Backend.MultipleFiles.ExtractTracks), tArgs);
         }
 

@@ -319,9 +319,6 @@ namespace sacd_extract_GUI
 		
 		public override void Run()
 		{
-			// The tab stays insensitive until ExtractTracksDone runs on the GTK thread.
-			Sensitive = false;
-
 			// Check app
 			if (!Owner.IsAppExists())
 			{
@@ -363,6 +360,9 @@ namespace sacd_extract_GUI
 				new EventHandler(ExtractTracksDone)
 			};
 			
+			// The tab stays insensitive until ExtractTracksDone runs on the GTK thread.
+			Sensitive = false;
+
 			// Core.ExtractTracks receives this array positionally, so the order of its elements
 			// has to match what it reads: command, arguments, save folder, progress handler, done
 			// handler.
