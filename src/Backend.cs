@@ -187,7 +187,7 @@ namespace sacd_extract_GUI {
                     };
                     Core.ExtractTracks(ePARAM);
                 }
-                p_CallbackExtractTracksDone.Invoke(true, null);
+                p_CallbackExtractTracksDone.Invoke(!Core.stop_flag, null);
             }
 
             /// <summary>

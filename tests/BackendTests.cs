@@ -120,6 +120,23 @@ namespace sacd_extract_GUI.Tests {
         }
 
         [Test]
+        public void StoppedBatchReportsNotDoneAndStartsNoMoreImages () {
+            AddImage("a.iso", "A");
+            AddImage("b.iso", "B");
+            string _Output = Path.Combine(m_Folder, "out");
+            Directory.CreateDirectory(_Output);
+            bool _Done = true;
+            Backend.MultipleFiles.ExtractTracks(new object[] {
+                Fixture.Tool, _Output,
+                new EventHandler(delegate { Core.Stop(); }),
+                new EventHandler(delegate (object o, EventArgs e) { _Done = (bool)o; })
+            });
+
+            Assert.IsFalse(_Done);
+            Assert.IsEmpty(Array.FindAll(CoreTests.Names(_Output), _Name => _Name.Contains(" B ")));
+        }
+
+        [Test]
         public void RemovingInactiveImageKeepsBatchProgress () {
             AddImage("a.iso", "A");
             AddImage("b.iso", "B");
