@@ -126,7 +126,8 @@ namespace sacd_extract_GUI {
                     }
 
                     Core.ISOInfo p_ISOInfo = _ISOInfo.Value;
-                    if (!p_ISOInfo.Active) {
+                    // An image with no ticked track has nothing to extract.
+                    if (!p_ISOInfo.Active || p_ISOInfo.SelectedTracks.Count < 1) {
                         continue;
                     }
                     string _Arguments = string.Empty;
@@ -162,8 +163,7 @@ namespace sacd_extract_GUI {
                                 in p_ISOInfo.SelectedTracks) {
                             _Tracks += _Track.Key.ToString() + ",";
                         }
-                        // Drops the trailing comma, e.g. "-t 1,3," becomes "-t 1,3". With zero
-                        // selected tracks this leaves "-t".
+                        // Drops the trailing comma, e.g. "-t 1,3," becomes "-t 1,3".
                         _Tracks = _Tracks.Remove(_Tracks.Length - 1);
 
                         _Arguments += _Tracks;

@@ -93,10 +93,11 @@ namespace sacd_extract_GUI {
                         _mch = true;
                     }
                 }
-                // Backing fields are set directly so no events fire while building; note __2 is
-                // set true even if the image has no stereo area.
+                // Backing fields are set directly so no events fire while building; stereo is
+                // chosen when the image has it, else multichannel.
                 _Active = true;
-                __2 = true;
+                __2 = _2ch;
+                __m = !_2ch && _mch;
                 __p = true;
 
                 // Every track from 1 to TotalTracks starts selected, matching the "All" text.
@@ -184,8 +185,10 @@ namespace sacd_extract_GUI {
                 _Process.StartInfo.CreateNoWindow = true;
                 _Process.Start();
 
-                // Reads all of stdout before parsing; the process is not waited on.
+                // Reads all of stdout before parsing, then waits for the exit and frees the process.
                 string _Output = _Process.StandardOutput.ReadToEnd();
+                _Process.WaitForExit();
+                _Process.Dispose();
 
                 string _Pattern_Header = "\tTrack Count: ";
                 string _Pattern_SpeakerConfig = "\tSpeaker config: ";

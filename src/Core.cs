@@ -94,10 +94,10 @@ namespace sacd_extract_GUI {
             _Process.StartInfo.RedirectStandardOutput = true;
             _Process.StartInfo.UseShellExecute = false;
             _Process.StartInfo.CreateNoWindow = true;
-            _Process.Start();
 
-            // Published only after Start so Stop never kills a process that has not started.
+            // Started and published under one lock, so a Stop cannot fall between the two.
             lock (sacd_extract_lock) {
+                _Process.Start();
                 sacd_extract = _Process;
             }
 
@@ -124,6 +124,8 @@ namespace sacd_extract_GUI {
             // final state.
             _Process.WaitForExit();
             lock (sacd_extract_lock) {
+                // Freed under the lock, so Stop never kills it while it is released.
+                _Process.Dispose();
                 // Null here means Stop ran and cleared the reference, so the run is reported as
                 // not completed.
                 if (sacd_extract == null) {

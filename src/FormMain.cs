@@ -228,9 +228,9 @@ namespace sacd_extract_GUI {
         byte[] l_DataInBytes = args.SelectionData.Data;
         string l_Data = Encoding.Default.GetString(l_DataInBytes);
 
-        // Expects one absolute URI; a drop that does not parse makes this constructor throw.
-        Uri l_Uri = new Uri(l_Data);
-        if (IsAppExists(l_Uri.LocalPath)) {
+        // Expects one absolute URI; any other text gets the warning.
+        Uri l_Uri;
+        if (Uri.TryCreate(l_Data, UriKind.Absolute, out l_Uri) && IsAppExists(l_Uri.LocalPath)) {
           m_Entry_PathTo_sacd_extract_app.Text = l_Uri.LocalPath;
           m_CurrentTab.AppCommandOrPathChanged();
 

@@ -709,12 +709,16 @@ namespace sacd_extract_GUI
             {
                 Byte[]      file2open   = args.SelectionData.Data;
                 String      file        = Encoding.Default.GetString(file2open);
-                Uri         u           = new Uri(file);
-                // TryAddISO returns false only for checks it can make at once (app missing, file
-                // missing). A file that fails later is reported from AddISODone.
-                if (!this.TryAddISO(u.LocalPath))
+                // A drop of several files holds one address per line, and each is added on its own.
+                foreach (String tFileUri in file.Split(new Char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    this.PathTo_ISO_Warning();
+                    Uri         u;
+                    // TryAddISO returns false only for checks it can make at once (app missing, file
+                    // missing). A file that fails later is reported from AddISODone.
+                    if (!Uri.TryCreate(tFileUri, UriKind.Absolute, out u) || !this.TryAddISO(u.LocalPath))
+                    {
+                        this.PathTo_ISO_Warning();
+                    }
                 }
             }
         }
@@ -884,9 +888,9 @@ namespace sacd_extract_GUI
             {
                 Byte[]      file2open   = args.SelectionData.Data;
                 String      file        = Encoding.Default.GetString(file2open);           
-                Uri         u           = new Uri(file);
+                Uri         u;
 
-                if (Directory.Exists(u.LocalPath))
+                if (Uri.TryCreate(file, UriKind.Absolute, out u) && Directory.Exists(u.LocalPath))
                 {
                     this.m_Entry_PathTo_Save.Text = u.LocalPath;
                     AppSettings.Default._TabMultipleFile_PathTo_Save = u.LocalPath;

@@ -469,11 +469,11 @@ namespace sacd_extract_GUI
 			{
 				byte[] FullPathBytes = args.SelectionData.Data;
 				string PathAsString = System.Text.Encoding.Default.GetString(FullPathBytes);
-				// A drop that is not a valid URI makes the Uri constructor throw.
-				Uri fullpath = new Uri(PathAsString);
+				// A drop that is not a valid URI gets the warning.
+				Uri fullpath;
 				
 				// Check file:
-				if (File.Exists(fullpath.LocalPath))
+				if (Uri.TryCreate(PathAsString, UriKind.Absolute, out fullpath) && File.Exists(fullpath.LocalPath))
 				{
 					m_Entry_PathTo_ISO.Text = fullpath.LocalPath;
 					
@@ -568,11 +568,11 @@ namespace sacd_extract_GUI
 			{
 				byte[] FullPathBytes = args.SelectionData.Data;
 				string PathAsString = System.Text.Encoding.Default.GetString(FullPathBytes);
-				// A drop that is not a valid URI makes the Uri constructor throw.
-				Uri fullpath = new Uri(PathAsString);
+				// A drop that is not a valid URI gets the warning.
+				Uri fullpath;
 				
 				// Check directory:
-				if (Directory.Exists(fullpath.LocalPath))
+				if (Uri.TryCreate(PathAsString, UriKind.Absolute, out fullpath) && Directory.Exists(fullpath.LocalPath))
 				{
 					m_Entry_PathTo_Save.Text = fullpath.LocalPath;
 					
@@ -654,19 +654,20 @@ namespace sacd_extract_GUI
 			if (!File.Exists(m_Entry_PathTo_ISO.Text))
 				return;
 
-			// The area read runs the external program, so it is kept off the GTK thread.
-			ThreadPool.QueueUserWorkItem(GetTracks);
+			// The area read runs the external program, so it is kept off the GTK thread. The tool
+			// and image paths are read here, as widgets are touched only on the GTK thread.
+			ThreadPool.QueueUserWorkItem(GetTracks, new string[] { Owner.GetAppCommandOrPath(), m_Entry_PathTo_ISO.Text });
 		}
 		
-		private void GetTracks(object in_null)
+		private void GetTracks(object in_Paths)
 		{
 			List<AreaInfo> areas_info = new List<AreaInfo>();
 			try
 			{
 				// This runs on a pool thread. Any failure while reading areas leaves the list
 				// empty, and GetTracksDone then reports a parse failure.
-				string lastexec = Owner.GetAppCommandOrPath();
-				areas_info = Core.ISOInfo.GetAreas(lastexec, m_Entry_PathTo_ISO.Text);
+				string[] paths = (string[])in_Paths;
+				areas_info = Core.ISOInfo.GetAreas(paths[0], paths[1]);
 			}
 			catch
 			{
