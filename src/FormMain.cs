@@ -206,13 +206,13 @@ namespace sacd_extract_GUI {
         ((Label)m_MenuItem.Child).Text = m_MenuItem.Name + " ▲";
         // The gaps are shown only while the path row is visible, so a hidden row leaves no empty
         // space.
-        m_Table.SetRowSpacing(1, (uint)5);
-        m_Table.SetRowSpacing(3, (uint)5);
+        m_Table.SetRowSpacing(1, 5);
+        m_Table.SetRowSpacing(3, 5);
       }
       else {
         ((Label)m_MenuItem.Child).Text = m_MenuItem.Name + " ▼";
-        m_Table.SetRowSpacing(1, (uint)0);
-        m_Table.SetRowSpacing(3, (uint)0);
+        m_Table.SetRowSpacing(1, 0);
+        m_Table.SetRowSpacing(3, 0);
       }
     }
 

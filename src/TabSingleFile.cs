@@ -61,7 +61,7 @@ namespace sacd_extract_GUI
 			            Gtk.AttachOptions.Fill,
 			            Gtk.AttachOptions.Shrink,
 			            GUI.Padding, GUI.Padding);
-			m_Label_PathTo_ISO.SetAlignment(((float)(0)), ((float)(1)));
+			m_Label_PathTo_ISO.SetAlignment(0, 1);
 			
 			// Path to ISO entry
 			m_Entry_PathTo_ISO = new Gtk.Entry();
@@ -87,7 +87,7 @@ namespace sacd_extract_GUI
 			            Gtk.AttachOptions.Fill,
 			            Gtk.AttachOptions.Shrink,
 			            GUI.Padding, GUI.Padding);
-			m_Label_PathTo_Save.SetAlignment(((float)(0)), ((float)(1)));
+			m_Label_PathTo_Save.SetAlignment(0, 1);
 
 			// Path to Save entry
 			m_Entry_PathTo_Save = new Gtk.Entry();
@@ -181,7 +181,7 @@ namespace sacd_extract_GUI
 			            Gtk.AttachOptions.Fill,
 			            Gtk.AttachOptions.Shrink,
 			            GUI.Padding, GUI.Padding);
-			m_Label_Tracks.SetAlignment(((float)(0)), ((float)(1)));
+			m_Label_Tracks.SetAlignment(0, 1);
 
 			// Tracks List
 			m_ListStore_Tracks = new Gtk.ListStore(typeof(bool), typeof(int), typeof(string));
@@ -236,7 +236,7 @@ namespace sacd_extract_GUI
 			            Gtk.AttachOptions.Fill,
 			            Gtk.AttachOptions.Fill,
 			            GUI.Padding, GUI.Padding);
-			m_Label_cmdline_caption.SetAlignment(((float)(0)), ((float)(1)));
+			m_Label_cmdline_caption.SetAlignment(0, 1);
 
 			m_Frame_cmdline_contents = new Gtk.Frame();
 			this.Attach(m_Frame_cmdline_contents, 1, 3, 15, 16,
@@ -246,7 +246,7 @@ namespace sacd_extract_GUI
 			
 			m_Label_cmdline_contents = new Gtk.Label(string.Empty);
 			m_Frame_cmdline_contents.Add(m_Label_cmdline_contents);
-			m_Label_cmdline_contents.SetAlignment(((float)(0)), ((float)(0.5)));
+			m_Label_cmdline_contents.SetAlignment(0, 0.5f);
 			// A one-character width request keeps a long command line from widening the whole tab.
 			m_Label_cmdline_contents.MaxWidthChars = 1;
 			m_Label_cmdline_contents.Selectable = true;
