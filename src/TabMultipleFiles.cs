@@ -775,7 +775,6 @@ namespace sacd_extract_GUI
             Gtk.FileChooserDialog
                         tOpenFileDialog     = new Gtk.FileChooserDialog(String.Empty, this.Owner,
                                                                         Gtk.FileChooserAction.Open,
-                                                                        //default cancel handling is -6, -3 is accept
                                                                         "Cancel", Gtk.ResponseType.Cancel,
                                                                         "Open", Gtk.ResponseType.Accept);
             // Several images can be picked at once; each goes through TryAddISO on its own, and
@@ -785,8 +784,8 @@ namespace sacd_extract_GUI
             {
                 tOpenFileDialog.SetFilename(AppSettings.Default._TabMultipleFile_LastPathTo_ISO);
             }
-            // -3 is Accept; any other result, including closing the dialog, adds nothing.
-            if (tOpenFileDialog.Run() == -3)
+            // Any result but Accept, including closing the dialog, adds nothing.
+            if (tOpenFileDialog.Run() == (Int32)Gtk.ResponseType.Accept)
             {
                 // Read through gtk_file_chooser_get_filenames: gtk-sharp 2.12.40's Filenames frees
                 // each name twice, which aborts the process at the next garbage collection.
@@ -909,7 +908,6 @@ namespace sacd_extract_GUI
             Gtk.FileChooserDialog   tSelectFolder
                                                 = new Gtk.FileChooserDialog(String.Empty, this.Owner, 
                                                                             Gtk.FileChooserAction.SelectFolder,
-                                                                            //default cancel handling is -6, -3 is accept
                                                                             "Cancel", Gtk.ResponseType.Cancel,
                                                                             "Select", Gtk.ResponseType.Accept);
             // Starts the dialog at the folder typed in the entry, falling back to the saved
@@ -922,7 +920,7 @@ namespace sacd_extract_GUI
             {
                 tSelectFolder.SetFilename(AppSettings.Default._TabMultipleFile_PathTo_Save);
             }
-            if (tSelectFolder.Run() == -3)
+            if (tSelectFolder.Run() == (Int32)Gtk.ResponseType.Accept)
             {
                 // Checked again after Accept so that only an existing directory is stored and
                 // saved.
