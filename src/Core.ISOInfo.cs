@@ -170,12 +170,11 @@ namespace sacd_extract_GUI {
                     string in_sacd_extract_app_FilePath,
                     string in_ISO_FilePath
                 ) {
-                string _sacd_extract_app_FilePath = in_sacd_extract_app_FilePath;
                 string _Arguments = "-P -i\"" + in_ISO_FilePath.Replace("\"", "\\\"") + "\"";
 
                 ProcessStartInfo _ProcessStartInfo =
                     new ProcessStartInfo(
-                        _sacd_extract_app_FilePath,
+                        in_sacd_extract_app_FilePath,
                         _Arguments);
 
                 Process _Process = new Process();
@@ -204,7 +203,6 @@ namespace sacd_extract_GUI {
                     _Ranges.Add(new Range());
                     Range _Range = _Ranges[0];
                     _Range.Start = _Position;
-                    _Ranges[0] = _Range;
 
                     _Position += _Pattern_Header.Length;
 
@@ -264,12 +262,10 @@ namespace sacd_extract_GUI {
 
                         _Range = _Ranges[_Ranges.Count - 1];
                         _Range.End = _Position;
-                        _Ranges[_Ranges.Count - 1] = _Range;
 
                         _Ranges.Add(new Range());
                         _Range = _Ranges[_Ranges.Count - 1];
                         _Range.Start = _Position;
-                        _Ranges[_Ranges.Count - 1] = _Range;
 
                         _Position += _Pattern_Header.Length;
                     }   // while (true)
@@ -278,7 +274,6 @@ namespace sacd_extract_GUI {
                         _Range = _Ranges[_Ranges.Count - 1];
                         // The last area runs to the end of the output.
                         _Range.End = _Output.Length;
-                        _Ranges[_Ranges.Count - 1] = _Range;
                     }
                 }
                 // Track title
