@@ -176,12 +176,12 @@ namespace sacd_extract_GUI {
                         p_sacd_extract_app_FilePath,
                         _Arguments,
                         p_OutputPath,
-                        new EventHandler (delegate (object e, EventArgs o) {
+                        new EventHandler (delegate (object o, EventArgs e) {
                             ExtractTracksProgressChanged(
                                         ref _session_percent,
                                         p_CallbackProcessChanged);
                         }),
-                        new EventHandler (delegate (object e, EventArgs o) {
+                        new EventHandler (delegate (object o, EventArgs e) {
                             return;
                         })
                     };
